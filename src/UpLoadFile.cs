@@ -581,7 +581,7 @@ namespace Tallelor.Common {
         private bool IsInFolder(string path) {
             // The trailing separator keeps a sibling such as "uploads2" from matching a folder
             // "uploads".
-            string folder = Path.GetFullPath(FilePath_ + "\\");
+            string folder = Path.GetFullPath(FilePath_ + Path.DirectorySeparatorChar);
             return Path.GetFullPath(path).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -603,7 +603,7 @@ namespace Tallelor.Common {
                 SmallImageFileName_ = SmallImageFileName_ + FileName_ + SmallImagePostfix_ + SmallImageExtension_;
                 FileName_ = FileName_ + "." + FileNameExtension_;
             }
-            SaveFilePath = $"{FilePath_}\\{FileName_}";
+            SaveFilePath = Path.Combine(FilePath_, FileName_);
             // A caller-supplied FileName containing ".." or a rooted path could leave the folder;
             // such a save is abandoned without any status change.
             if (!IsInFolder(SaveFilePath))
@@ -616,7 +616,7 @@ namespace Tallelor.Common {
                 Save(SaveFilePath);
             } else if (UpType_ == UpFileType.Img) {
                 SaveImage(SaveFilePath);
-                SmallImageFilePath = $"{FilePath_}\\{SmallImageFileName_}";
+                SmallImageFilePath = Path.Combine(FilePath_, SmallImageFileName_);
                 if (IsMakeSmallImage_ && IsInFolder(SmallImageFilePath)) {
                     if (File.Exists(SmallImageFilePath))
                         File.Delete(SmallImageFilePath);
