@@ -592,10 +592,11 @@ namespace Tallelor.Common {
             if (ReturnValidate_ != ValidateType.Ok)
                 return;
             if (FileName_ == null) {
-                // The format "ssmsfff" repeats seconds and milliseconds. The two DateTime.Now
-                // calls can differ, so the file and thumbnail names may not share a stem.
-                FileName_ = DateTime.Now.ToString("yyyyMMddHHmmssmsfff") + "." + FileNameExtension_;
-                SmallImageFileName_ = DateTime.Now.ToString("yyyyMMddHHmmssmsfff") + SmallImagePostfix_ + SmallImageExtension_;
+                // The format "ssmsfff" repeats seconds and milliseconds. One time stamp names both
+                // files, so the thumbnail shares the file's stem, as DeleteFilePath expects.
+                string Stamp = DateTime.Now.ToString("yyyyMMddHHmmssmsfff");
+                FileName_ = Stamp + "." + FileNameExtension_;
+                SmallImageFileName_ = Stamp + SmallImagePostfix_ + SmallImageExtension_;
 
             } else {
                 // Appends to the current thumbnail name, so it is correct only on the first call,
