@@ -21,8 +21,9 @@
 		up.UpImage_DrawPicPath = "logo.png";
 		up.UpImage_DrawFont = null;
 		up.UpImage_DrawFontSize = 0;
-		if (WebContext.GetString("replace") != "")
-			up.DeleteFilePath = WebContext.GetString("replace");
+		string replace = WebContext.GetString("replace");
+		if (replace != "")
+			up.DeleteFilePath = replace;
 		up.SaveFile();
 
 		Result.InnerText = up.ErrorMessage != "" ? up.ErrorMessage : up.MaxFileName + " " + up.MinFileName;

@@ -25,8 +25,9 @@ namespace Tallelor.Common.Tests
 				string message = File.ReadAllText(Directory.GetFiles(Path.Combine(box, "new"))[0]);
 				Assert.Contains("From: hr@example.com", message);
 				Assert.Contains("To: tom@example.com", message);
-				Assert.Contains("Subject: 面试通知", DecodeGb2312(message));
-				Assert.Contains("<b>明天九点面试</b>", DecodeGb2312(message));
+				string decoded = DecodeGb2312(message);
+				Assert.Contains("Subject: 面试通知", decoded);
+				Assert.Contains("<b>明天九点面试</b>", decoded);
 			}
 			finally
 			{
