@@ -1112,9 +1112,8 @@ namespace Tallelor.Common
 		#region IsHasRole
 		public static bool IsHasRole(string role,string roles)
 		{
-			// This is a plain case-sensitive substring search, so role matches anywhere in roles,
-			// including inside a longer role name.
-			if (roles.IndexOf(role) != -1)
+			// roles is a comma-separated list; role must equal one of its names (case-sensitive).
+			if (Array.IndexOf(roles.Split(','), role) != -1)
 				return true;
 			else
 				return false;

@@ -113,7 +113,8 @@ namespace Tallelor.Common.Tests
 			Assert.Equal("tom", web.UserName);
 			Assert.Equal(2, web.UserType);
 			Assert.True(WebContext.IsInRoles("EmployerMembers"));
-			Assert.True(WebContext.IsHasRole("Employer", "EmployerMembers,Admins"));
+			Assert.True(WebContext.IsHasRole("Admins", "EmployerMembers,Admins"));
+			Assert.False(WebContext.IsHasRole("Employer", "EmployerMembers,Admins"));
 
 			HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(""), new[] { "EmployerMembers" });
 			Assert.Equal(0, web.UserId);
