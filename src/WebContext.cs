@@ -1231,8 +1231,12 @@ namespace Tallelor.Common
 				{
 					pageName=pageName.Substring(pageName.LastIndexOf("/")+1);
 				}
-				return pageName.Substring(0,
-					pageName.LastIndexOf(".")).ToLower();
+				if (pageName.LastIndexOf(".")>-1)
+				{
+					pageName=pageName.Substring(0,
+						pageName.LastIndexOf("."));
+				}
+				return pageName.ToLower();
 			}
 		}
 		#endregion
@@ -1263,8 +1267,11 @@ namespace Tallelor.Common
 				{
 					pageName=pageName.Substring(pageName.IndexOf("/")+1);
 				}
-				pageName=pageName.Substring(0,
-					pageName.LastIndexOf("."));
+				if (pageName.LastIndexOf(".")>-1)
+				{
+					pageName=pageName.Substring(0,
+						pageName.LastIndexOf("."));
+				}
 				return pageName.Replace("/","-").ToLower();
 			}
 		}

@@ -146,6 +146,14 @@ namespace Tallelor.Common.Tests
 			}
 			Requests.Open("list.aspx", "", null, OldBrowser, "10.1.2.3");
 			Assert.Equal("", WebContext.GetCurrentUrlType());
+
+			// 站点根与没有扩展名的路径
+			Requests.Open("http://example.com/", "");
+			Assert.Equal("", WebContext.Current.PageName);
+			Assert.Equal("", WebContext.Current.FullPageName);
+			Requests.Open("http://example.com/jobs/List", "");
+			Assert.Equal("list", WebContext.Current.PageName);
+			Assert.Equal("jobs-list", WebContext.Current.FullPageName);
 		}
 	}
 }
