@@ -25,11 +25,14 @@ namespace Tallelor.Common
 		{
 			// Serializers are cached per type so repeated calls reuse one instance; the key is the
 			// type's hash code, so two types with equal hash codes would share an entry. The
-			// dictionary is not locked, so concurrent first calls for a type can race.
+			// dictionary is locked, so concurrent first calls for a type make one serializer.
 			int hc = t.GetHashCode();
-			if ( serializer_dict.ContainsKey( hc ) == false )
-				serializer_dict.Add( hc, new XmlSerializer( t ) );
-			return serializer_dict[hc];
+			lock ( serializer_dict )
+			{
+				if ( serializer_dict.ContainsKey( hc ) == false )
+					serializer_dict.Add( hc, new XmlSerializer( t ) );
+				return serializer_dict[hc];
+			}
 		}
 
 		/// <summary>

@@ -2,8 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace Tallelor.Common.Tests
@@ -13,6 +17,11 @@ namespace Tallelor.Common.Tests
 		public int Id;
 		public string Title;
 		public DateTime Posted;
+	}
+
+	public class Resume
+	{
+		public string Name;
 	}
 
 	public class SerializationTests
@@ -41,6 +50,20 @@ namespace Tallelor.Common.Tests
 			}
 
 			Assert.Same(SerializationHelper.GetSerializer(typeof(Job)), SerializationHelper.GetSerializer(typeof(Job)));
+		}
+
+		[Fact]
+		public void ConcurrentFirstCallsShareOneSerializer()
+		{
+			// 多个请求同时第一次序列化同一类型
+			var barrier = new Barrier(8);
+			var serializers = new XmlSerializer[8];
+			Task.WaitAll(Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() =>
+			{
+				barrier.SignalAndWait();
+				serializers[i] = SerializationHelper.GetSerializer(typeof(Resume));
+			}, TaskCreationOptions.LongRunning)).ToArray());
+			Assert.All(serializers, s => Assert.Same(serializers[0], s));
 		}
 
 		[Fact]
