@@ -74,11 +74,13 @@ namespace Tallelor.Common
 			FileStream fs = null;
 			try
 			{
-				// FileMode.Create truncates an existing file, so a failed Serialize leaves the old
-				// content lost and a partial file behind.
-				fs = new FileStream( filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite );
+				// The object is serialized into memory first, so a failed Serialize leaves an
+				// existing file as it was; FileMode.Create truncates it only after that.
 				XmlSerializer xs = new XmlSerializer( obj.GetType() );
-				xs.Serialize( fs, obj );
+				MemoryStream ms = new MemoryStream();
+				xs.Serialize( ms, obj );
+				fs = new FileStream( filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite );
+				ms.WriteTo( fs );
 				issuccess = true;
 			}
 			catch ( Exception ex )
