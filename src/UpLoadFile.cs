@@ -398,12 +398,12 @@ namespace Tallelor.Common {
                         ReturnValidate_ = ValidateType.OvertopFileSiz;
                     } else {
                         // Takes the text after the last '.', or the whole name if there is none.
-                        // The comparison below is case-sensitive, so "JPG" fails against "jpg".
+                        // The comparison below ignores case, so "JPG" matches "jpg".
                         FileNameExtension_ = Upfile.PostedFile.FileName.Substring(Upfile.PostedFile.FileName.LastIndexOf(".") + 1);
                         bool IsSucceed = false;
                         string[] tempExtension_ = Extension_.Split('|');
                         for (int i = 0; i < tempExtension_.Length; i++) {
-                            if (tempExtension_[i] == FileNameExtension_) {
+                            if (String.Equals(tempExtension_[i], FileNameExtension_, StringComparison.OrdinalIgnoreCase)) {
                                 IsSucceed = true;
                                 break;
                             }

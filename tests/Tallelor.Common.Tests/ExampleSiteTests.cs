@@ -29,7 +29,8 @@ namespace Tallelor.Common.Tests
 			Assert.EndsWith(".zip", first);
 			Assert.Equal(zip, File.ReadAllBytes(Path.Combine(Upload, first)));
 
-			string second = Result(Post(Page, "cv2.zip", zip.Reverse().ToArray(), "uptype", "1", "replace", "upload/" + first)).Split(' ')[0];
+			string second = Result(Post(Page, "CV2.ZIP", zip.Reverse().ToArray(), "uptype", "1", "replace", "upload/" + first)).Split(' ')[0];
+			Assert.EndsWith(".ZIP", second);
 			Assert.True(File.Exists(Path.Combine(Upload, second)));
 			Assert.False(File.Exists(Path.Combine(Upload, first)));
 		}
