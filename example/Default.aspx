@@ -21,6 +21,9 @@
 		up.UpImage_DrawPicPath = "logo.png";
 		up.UpImage_DrawFont = null;
 		up.UpImage_DrawFontSize = 0;
+		string name = WebContext.GetString("name");
+		if (name != "")
+			up.FileName = name;
 		string replace = WebContext.GetString("replace");
 		if (replace != "")
 			up.DeleteFilePath = replace;
@@ -38,7 +41,7 @@
 		<p>类型: <select name="uptype"><option value="1">文件</option><option value="2">图片</option></select></p>
 		<p>水印: <select name="draw"><option value="0">无</option><option value="1">文字</option><option value="2">图标</option></select>
 			文字 <input name="text" /> 位置 <input name="place" value="4" size="2" /> (0 左上, 1 左下, 2 居中, 3 右上, 4 右下)</p>
-		<p>替换文件: <input name="replace" placeholder="upload/..." /></p>
+		<p>保存为: <input name="name" placeholder="不含扩展名" /> 替换文件: <input name="replace" placeholder="upload/..." /></p>
 		<p><input type="submit" value="上传" /></p>
 		<p id="Result" runat="server"></p>
 	</form>

@@ -626,11 +626,12 @@ namespace Tallelor.Common {
             }
             // The old file is deleted only after the new one is saved, so a replacement never
             // leaves the user with no file. This runs even when no image was made. With
-            // DeleteFilePath unset, File.Exists(null) is false.
-            if (File.Exists(DeleteFilePath_)) {
+            // DeleteFilePath unset, File.Exists(null) is false. An old file with the new file's
+            // name was overwritten by the save and is kept.
+            if (File.Exists(DeleteFilePath_) && !String.Equals(Path.GetFullPath(DeleteFilePath_), Path.GetFullPath(SaveFilePath), StringComparison.OrdinalIgnoreCase)) {
                 File.Delete(DeleteFilePath_);
             }
-            if (File.Exists(DeleteFilePath_Small_)) {
+            if (File.Exists(DeleteFilePath_Small_) && !String.Equals(Path.GetFullPath(DeleteFilePath_Small_), Path.GetFullPath(Path.Combine(FilePath_, SmallImageFileName_)), StringComparison.OrdinalIgnoreCase)) {
                 File.Delete(DeleteFilePath_Small_);
             }
         }

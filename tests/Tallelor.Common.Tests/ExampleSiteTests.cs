@@ -67,6 +67,12 @@ namespace Tallelor.Common.Tests
 			string[] logo = Result(Post(Page, "photo.png", png, "uptype", "2", "draw", "2", "place", "0")).Split(' ');
 			Assert.True(Differs(logo[0], 8, 8, 48, 28));
 			Assert.False(Differs(logo[0], 48, 28, 200, 150));
+
+			// 以同一文件名替换: 新保存的图片及其缩略图留下
+			Post(Page, "photo.png", png, "uptype", "2", "name", "avatar");
+			Assert.Equal("avatar.png avatar_Small.jpg", Result(Post(Page, "photo.png", png, "uptype", "2", "name", "avatar", "replace", "upload/avatar.png")));
+			Assert.Equal(png, File.ReadAllBytes(Path.Combine(Upload, "avatar.png")));
+			Assert.True(File.Exists(Path.Combine(Upload, "avatar_Small.jpg")));
 		}
 
 		[Fact]
