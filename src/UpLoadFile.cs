@@ -443,9 +443,10 @@ namespace Tallelor.Common {
         private void WaterMark_Text(string SavePath) {
             System.String file = Upfile_.PostedFile.ContentType;
             Stream theImgStream = Upfile_.PostedFile.InputStream;
-            // GDI+ cannot draw onto indexed-pixel images, so Graphics.FromImage throws for such
-            // uploads.
-            Image theImg = Image.FromStream(theImgStream);
+            // GDI+ cannot draw onto indexed-pixel images, so such an upload is drawn on a 32-bit
+            // copy, which is saved in the upload's format.
+            Image theUpImg = Image.FromStream(theImgStream);
+            Image theImg = (theUpImg.PixelFormat & PixelFormat.Indexed) != 0 ? new Bitmap(theUpImg) : theUpImg;
             Graphics g = Graphics.FromImage(theImg);
 
             Font theFont = new Font(UpImage_DrawFont, UpImage_DrawFontSize, UpImage_DrawFontBold ? FontStyle.Bold : FontStyle.Regular);
@@ -490,14 +491,17 @@ namespace Tallelor.Common {
             g.DrawImage(newbmp, new Rectangle(0, 0, newbmp.Width, newbmp.Height), 0, 0, newbmp.Width, newbmp.Height, GraphicsUnit.Pixel);
             g.Dispose();
             theFont.Dispose();
-            theImg.Save(SavePath);
+            theImg.Save(SavePath, theUpImg.RawFormat);
             theImgStream.Close();
             theImg.Dispose();
+            theUpImg.Dispose();
             SucceedUpLoad_ = true;
         }
         //图片水印标识
         private void WaterMark_Pic(string SavePath) {
-            Image TF1_Image = Image.FromStream(Upfile_.PostedFile.InputStream);
+            // An indexed-pixel upload is drawn on a 32-bit copy, as in WaterMark_Text.
+            Image TF1_UpImage = Image.FromStream(Upfile_.PostedFile.InputStream);
+            Image TF1_Image = (TF1_UpImage.PixelFormat & PixelFormat.Indexed) != 0 ? new Bitmap(TF1_UpImage) : TF1_UpImage;
             // The logo path is taken from the site root; a missing file throws here rather than
             // setting SetWaterMarkNotIconFile.
             Image TF1_Logo = Image.FromFile(HttpContext.Current.Server.MapPath("/" + UpImage_DrawPicPath_));
@@ -523,8 +527,9 @@ namespace Tallelor.Common {
             TF1_g.DrawImage(TF1_Logo, new Rectangle((int)(DrawStation.X), (int)(DrawStation.Y), TF1_Logo.Width, TF1_Logo.Height), 0, 0, TF1_Logo.Width, TF1_Logo.Height, GraphicsUnit.Pixel, imgAttributes);
             TF1_g.Dispose();
 
-            TF1_Image.Save(SavePath);
+            TF1_Image.Save(SavePath, TF1_UpImage.RawFormat);
             TF1_Image.Dispose();
+            TF1_UpImage.Dispose();
         }
 
         /// <summary>

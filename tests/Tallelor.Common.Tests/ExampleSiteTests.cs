@@ -63,6 +63,12 @@ namespace Tallelor.Common.Tests
 			Assert.True(Differs(text[0], 100, 100, 200, 150));
 			Assert.False(Differs(text[0], 0, 0, 100, 75));
 
+			// 调色板(8位索引)图片的文字水印
+			byte[] indexed = Png(new Bitmap(200, 150, PixelFormat.Format8bppIndexed));
+			string[] drawn = Result(Post(Page, "photo.png", indexed, "uptype", "2", "draw", "1", "text", "Tallelor")).Split(' ');
+			Assert.NotEqual(indexed, File.ReadAllBytes(Path.Combine(Upload, drawn[0])));
+			Assert.True(File.Exists(Path.Combine(Upload, drawn[1])));
+
 			// 左上角的图标水印(example/logo.png, 40x20)
 			string[] logo = Result(Post(Page, "photo.png", png, "uptype", "2", "draw", "2", "place", "0")).Split(' ');
 			Assert.True(Differs(logo[0], 8, 8, 48, 28));
@@ -129,11 +135,17 @@ namespace Tallelor.Common.Tests
 
 		static byte[] Png()
 		{
-			using (var image = new Bitmap(200, 150))
+			var image = new Bitmap(200, 150);
+			using (var g = Graphics.FromImage(image))
+				g.Clear(Color.FromArgb(40, 160, 90));
+			return Png(image);
+		}
+
+		static byte[] Png(Bitmap image)
+		{
+			using (image)
 			using (var stream = new MemoryStream())
 			{
-				using (var g = Graphics.FromImage(image))
-					g.Clear(Color.FromArgb(40, 160, 90));
 				image.Save(stream, ImageFormat.Png);
 				return stream.ToArray();
 			}
