@@ -482,7 +482,7 @@ namespace Tallelor.Common {
             ng.DrawString(UpImage_DrawText, theFont, lightBrush, DrawStation.X + 2, DrawStation.Y);
 
             ng.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            ng.DrawString(UpImage_DrawText, theFont, new SolidBrush(Color.White), DrawStation.X, DrawStation.Y, StringFormat.GenericDefault);
+            ng.DrawString(UpImage_DrawText, theFont, Brushes.White, DrawStation.X, DrawStation.Y, StringFormat.GenericDefault);
             darkBrush.Dispose();
             lightBrush.Dispose();
             ng.Dispose();
@@ -490,6 +490,7 @@ namespace Tallelor.Common {
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.DrawImage(newbmp, new Rectangle(0, 0, newbmp.Width, newbmp.Height), 0, 0, newbmp.Width, newbmp.Height, GraphicsUnit.Pixel);
             g.Dispose();
+            newbmp.Dispose();
             theFont.Dispose();
             theImg.Save(SavePath, theUpImg.RawFormat);
             theImgStream.Close();
@@ -526,6 +527,7 @@ namespace Tallelor.Common {
 
             TF1_g.DrawImage(TF1_Logo, new Rectangle((int)(DrawStation.X), (int)(DrawStation.Y), TF1_Logo.Width, TF1_Logo.Height), 0, 0, TF1_Logo.Width, TF1_Logo.Height, GraphicsUnit.Pixel, imgAttributes);
             TF1_g.Dispose();
+            TF1_Logo.Dispose();
 
             TF1_Image.Save(SavePath, TF1_UpImage.RawFormat);
             TF1_Image.Dispose();
