@@ -612,6 +612,7 @@ namespace Tallelor.Common {
                 FileName_ = FileName_ + "." + FileNameExtension_;
             }
             SaveFilePath = Path.Combine(FilePath_, FileName_);
+            SmallImageFilePath = Path.Combine(FilePath_, SmallImageFileName_);
             // A caller-supplied FileName containing ".." or a rooted path could leave the folder;
             // such a save is abandoned without any status change.
             if (!IsInFolder(SaveFilePath))
@@ -624,7 +625,6 @@ namespace Tallelor.Common {
                 Save(SaveFilePath);
             } else if (UpType_ == UpFileType.Img) {
                 SaveImage(SaveFilePath);
-                SmallImageFilePath = Path.Combine(FilePath_, SmallImageFileName_);
                 if (IsMakeSmallImage_ && IsInFolder(SmallImageFilePath)) {
                     if (File.Exists(SmallImageFilePath))
                         File.Delete(SmallImageFilePath);
@@ -638,7 +638,7 @@ namespace Tallelor.Common {
             if (File.Exists(DeleteFilePath_) && !String.Equals(Path.GetFullPath(DeleteFilePath_), Path.GetFullPath(SaveFilePath), StringComparison.OrdinalIgnoreCase)) {
                 File.Delete(DeleteFilePath_);
             }
-            if (File.Exists(DeleteFilePath_Small_) && !String.Equals(Path.GetFullPath(DeleteFilePath_Small_), Path.GetFullPath(Path.Combine(FilePath_, SmallImageFileName_)), StringComparison.OrdinalIgnoreCase)) {
+            if (File.Exists(DeleteFilePath_Small_) && !String.Equals(Path.GetFullPath(DeleteFilePath_Small_), Path.GetFullPath(SmallImageFilePath), StringComparison.OrdinalIgnoreCase)) {
                 File.Delete(DeleteFilePath_Small_);
             }
         }
