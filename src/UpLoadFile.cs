@@ -501,14 +501,14 @@ namespace Tallelor.Common {
         //图片水印标识
         private void WaterMark_Pic(string SavePath) {
             // An indexed-pixel upload is drawn on a 32-bit copy, as in WaterMark_Text.
-            Image TF1_UpImage = Image.FromStream(Upfile_.PostedFile.InputStream);
-            Image TF1_Image = (TF1_UpImage.PixelFormat & PixelFormat.Indexed) != 0 ? new Bitmap(TF1_UpImage) : TF1_UpImage;
+            Image theUpImg = Image.FromStream(Upfile_.PostedFile.InputStream);
+            Image theImg = (theUpImg.PixelFormat & PixelFormat.Indexed) != 0 ? new Bitmap(theUpImg) : theUpImg;
             // The logo path is taken from the site root; a missing file throws here rather than
             // setting SetWaterMarkNotIconFile.
-            Image TF1_Logo = Image.FromFile(HttpContext.Current.Server.MapPath("/" + UpImage_DrawPicPath_));
-            Graphics TF1_g = Graphics.FromImage(TF1_Image);
+            Image theLogo = Image.FromFile(HttpContext.Current.Server.MapPath("/" + UpImage_DrawPicPath_));
+            Graphics g = Graphics.FromImage(theImg);
 
-            PointF DrawStation = GetIconDrawStation(TF1_Image.Width, TF1_Image.Height, TF1_Logo.Width, TF1_Logo.Height);
+            PointF DrawStation = GetIconDrawStation(theImg.Width, theImg.Height, theLogo.Width, theLogo.Height);
 
             // Scales only the alpha channel to 0.3, so the logo is drawn at 30% opacity with its
             // colours unchanged.
@@ -525,13 +525,13 @@ namespace Tallelor.Common {
             imgAttributes.SetColorMatrix(colorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Default);
 
 
-            TF1_g.DrawImage(TF1_Logo, new Rectangle((int)(DrawStation.X), (int)(DrawStation.Y), TF1_Logo.Width, TF1_Logo.Height), 0, 0, TF1_Logo.Width, TF1_Logo.Height, GraphicsUnit.Pixel, imgAttributes);
-            TF1_g.Dispose();
-            TF1_Logo.Dispose();
+            g.DrawImage(theLogo, new Rectangle((int)(DrawStation.X), (int)(DrawStation.Y), theLogo.Width, theLogo.Height), 0, 0, theLogo.Width, theLogo.Height, GraphicsUnit.Pixel, imgAttributes);
+            g.Dispose();
+            theLogo.Dispose();
 
-            TF1_Image.Save(SavePath, TF1_UpImage.RawFormat);
-            TF1_Image.Dispose();
-            TF1_UpImage.Dispose();
+            theImg.Save(SavePath, theUpImg.RawFormat);
+            theImg.Dispose();
+            theUpImg.Dispose();
         }
 
         /// <summary>
