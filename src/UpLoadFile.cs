@@ -441,7 +441,6 @@ namespace Tallelor.Common {
         }
         //文本水印标识
         private void WaterMark_Text(string SavePath) {
-            System.String file = Upfile_.PostedFile.ContentType;
             Stream theImgStream = Upfile_.PostedFile.InputStream;
             // GDI+ cannot draw onto indexed-pixel images, so such an upload is drawn on a 32-bit
             // copy, which is saved in the upload's format.
