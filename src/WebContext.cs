@@ -154,11 +154,11 @@ namespace Tallelor.Common
 		public static void SelfPostForm()
 		{
 			//先验证客户端提交的服务器路径和服务器的路径是不是一致
-			string ServerUrl = HttpContext.Current.Request.ServerVariables["HTTP_REFERER"];
-			string CurrUrl = HttpContext.Current.Request.ServerVariables["SERVER_NAME"];
+			string RefererUrl = HttpContext.Current.Request.ServerVariables["HTTP_REFERER"];
+			string ServerName = HttpContext.Current.Request.ServerVariables["SERVER_NAME"];
 			// Response.End ends the request by aborting the thread, so an empty referer never
 			// reaches the host check below.
-			if(ServerUrl == string.Empty || ServerUrl == null)
+			if(RefererUrl == string.Empty || RefererUrl == null)
 			{
 				HttpContext.Current.Response.Write("您不能从外部提交数据！");
 				HttpContext.Current.Response.End();
@@ -167,7 +167,7 @@ namespace Tallelor.Common
 			Uri refererUri;
 			// The referer must parse as an absolute URI and its host must match SERVER_NAME or one
 			// of its subdomains.
-			if(!Uri.TryCreate(ServerUrl, UriKind.Absolute, out refererUri) || !IsSameHost(refererUri.Host, CurrUrl))
+			if(!Uri.TryCreate(RefererUrl, UriKind.Absolute, out refererUri) || !IsSameHost(refererUri.Host, ServerName))
 			{
 				HttpContext.Current.Response.Write("您不能从外部提交数据！");
 				HttpContext.Current.Response.End();
